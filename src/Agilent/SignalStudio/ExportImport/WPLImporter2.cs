@@ -1,0 +1,76 @@
+using System;
+using System.Reflection;
+using System.Runtime.InteropServices;
+using System.Security.Cryptography;
+
+namespace Agilent.SignalStudio.ExportImport
+{
+    public unsafe partial class WPLImporter2
+    {
+        private Importer2* importer;
+        private bool _enabled;
+        private RSACryptoServiceProvider _rsa;
+
+        /// <summary>
+        /// Allocates and constructs the native importer. If allocation gives null, importer stays
+        /// null and later calls pass null on.
+        /// </summary>
+        public WPLImporter2()
+        {
+            _enabled = false;
+            _rsa = new RSACryptoServiceProvider();
+
+            Importer2* importer_tmp;
+            // Fixed byte size of the native object; it must match the native layout.
+            Importer2* local0 = (Importer2*)Module.@new((uint)4312);
+            bool flag = false;
+            try
+            {
+                if (((IntPtr)local0) != IntPtr.Zero)
+                {
+                    importer_tmp = Module.Importer2Construct(local0);
+                    flag = true;
+                }
+                else
+                    importer_tmp = (Importer2*)0;
+                // Set on both paths so the finally block frees memory only if the native
+                // constructor threw.
+                flag = true;
+            }
+            finally
+            {
+                // Reached unset only when the constructor threw, so the raw allocation is released
+                // to avoid a leak.
+                if (!flag)
+                    Module.delete((void*)local0);
+            }
+            importer = importer_tmp;
+        }
+
+        public void Close()
+        {
+            Module.Importer2Close(importer);
+        }
+
+        [return: MarshalAs(UnmanagedType.U1)]
+        public bool SupportsTcaLicensing()
+        {
+            return Module.Importer2SupportsTcaLicensing(importer);
+        }
+
+        /// <summary>
+        /// Only the public part of the key is exported; false excludes private parameters.
+        /// </summary>
+        public RSAParameters GetLicenseInfo()
+        {
+            return _rsa.ExportParameters(false);
+        }
+
+        public void __dtor()
+        {
+            // Suppress first so the finalizer runs only once.
+            GC.SuppressFinalize(this);
+            Finalize();
+        }
+    }
+}
