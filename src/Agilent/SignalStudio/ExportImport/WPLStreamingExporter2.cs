@@ -30,5 +30,11 @@ namespace Agilent.SignalStudio.ExportImport
             GC.SuppressFinalize(this);
             Finalize();
         }
+
+        protected void Finalize()
+        {
+            Module.delete((void*)exporter);
+            exporter = null;
+        }
     }
 }

@@ -72,5 +72,11 @@ namespace Agilent.SignalStudio.ExportImport
             GC.SuppressFinalize(this);
             Finalize();
         }
+
+        protected void Finalize()
+        {
+            Module.delete((void*)importer);
+            importer = null;
+        }
     }
 }
