@@ -1,10 +1,48 @@
 using System;
+using System.Runtime.InteropServices;
 
 namespace Agilent.SignalStudio.ExportImport
 {
     public unsafe partial class WPLExporter2
     {
         private Exporter2* exporter;
+
+        /// <summary>
+        /// Throws ArgumentException when the name is empty or too long for the native name field.
+        /// </summary>
+        public WPLExporter2(string fileName, byte[] key)
+        {
+            sbyte* name = Module.StringToCharStar(fileName);
+            Exporter2* local0 = null;
+            bool flag = false;
+            try
+            {
+                if (!Module.ValidateName((byte*)name))
+                    throw new ArgumentException("The file name is empty or too long.", "fileName");
+                // Fixed byte size of the native object; it must match the native layout.
+                local0 = (Exporter2*)Module.@new((uint)520);
+                fixed (byte* k = key)
+                    exporter = ((IntPtr)local0) != IntPtr.Zero ? Module.Exporter2Construct(local0, name, k, key.Length) : null;
+                flag = true;
+            }
+            finally
+            {
+                if (!flag)
+                    Module.delete((void*)local0);
+                Module.delete((void*)name);
+            }
+        }
+
+        /// <summary>
+        /// Writes the whole file; markers null writes no marker section.
+        /// </summary>
+        [return: MarshalAs(UnmanagedType.U1)]
+        public bool Export(double[] iData, double[] qData, byte[] markers, int length, int flags)
+        {
+            fixed (double* i = iData, q = qData)
+            fixed (byte* m = markers)
+                return Module.Exporter2Export(exporter, i, q, m, length, flags);
+        }
 
         /// <summary>
         /// Runs the finalizer at once and stops the collector from running it a second time.

@@ -9,6 +9,32 @@ namespace Agilent.SignalStudio.ExportImport
         private streamingExporter2* exporter;
 
         /// <summary>
+        /// Throws ArgumentException when the name is empty or too long for the native name field.
+        /// </summary>
+        public WPLStreamingExporter2(string fileName, byte[] key)
+        {
+            sbyte* name = Module.StringToCharStar(fileName);
+            streamingExporter2* local0 = null;
+            bool flag = false;
+            try
+            {
+                if (!Module.ValidateName((byte*)name))
+                    throw new ArgumentException("The file name is empty or too long.", "fileName");
+                // Fixed byte size of the native object; it must match the native layout.
+                local0 = (streamingExporter2*)Module.@new((uint)552);
+                fixed (byte* k = key)
+                    exporter = ((IntPtr)local0) != IntPtr.Zero ? Module.StreamingExporter2Construct(local0, name, k, key.Length) : null;
+                flag = true;
+            }
+            finally
+            {
+                if (!flag)
+                    Module.delete((void*)local0);
+                Module.delete((void*)name);
+            }
+        }
+
+        /// <summary>
         /// Ends the streaming session begun by Start.
         /// </summary>
         public void Stop()
@@ -22,6 +48,37 @@ namespace Agilent.SignalStudio.ExportImport
             // The cast drops the high 32 bits of len, so lengths above int.MaxValue reach native
             // code wrapped.
             return Module.StreamingExporter2Start(exporter, (int)len, hasMarkers);
+        }
+
+        /// <summary>
+        /// Writes length samples: 4 * length bytes of data as block A and, with markers, length bytes
+        /// as block B. When last, false unless every sample that Start declared has been written.
+        /// </summary>
+        [return: MarshalAs(UnmanagedType.U1)]
+        public bool WriteSamples(byte[] data, byte[] markers, int length, [MarshalAs(UnmanagedType.U1)] bool last)
+        {
+            fixed (byte* d = data, m = markers)
+                return Module.StreamingExporter2WriteSamples(exporter, d, m, length, last);
+        }
+
+        /// <summary>
+        /// Writes the next length bytes of the sample section.
+        /// </summary>
+        [return: MarshalAs(UnmanagedType.U1)]
+        public bool WriteBlockA(byte[] data, int length)
+        {
+            fixed (byte* d = data)
+                return Module.StreamingExporter2WriteBlockA(exporter, d, length);
+        }
+
+        /// <summary>
+        /// Writes the next length bytes of the marker section.
+        /// </summary>
+        [return: MarshalAs(UnmanagedType.U1)]
+        public bool WriteBlockB(byte[] data, int length)
+        {
+            fixed (byte* d = data)
+                return Module.StreamingExporter2WriteBlockB(exporter, d, length);
         }
 
         public void __dtor()
