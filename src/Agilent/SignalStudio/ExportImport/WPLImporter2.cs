@@ -52,6 +52,46 @@ namespace Agilent.SignalStudio.ExportImport
             Module.Importer2Close(importer);
         }
 
+        /// <summary>
+        /// Takes the next length bytes of an exported file, header first. Returns the bytes taken, or -1
+        /// when the header is not an exported file, and -1 from then on until Close.
+        /// </summary>
+        public int Read(byte[] buffer, int length)
+        {
+            fixed (byte* b = buffer)
+                return Module.Importer2Read(importer, b, length);
+        }
+
+        /// <summary>
+        /// The sample count; false until the whole header has been read.
+        /// </summary>
+        [return: MarshalAs(UnmanagedType.U1)]
+        public bool GetFirstValue(out int value)
+        {
+            fixed (int* v = &value)
+                return Module.Importer2GetFirstValue(importer, v);
+        }
+
+        /// <summary>
+        /// The marker flag (1 or 0); false until the whole header has been read.
+        /// </summary>
+        [return: MarshalAs(UnmanagedType.U1)]
+        public bool GetSecondValue(out int value)
+        {
+            fixed (int* v = &value)
+                return Module.Importer2GetSecondValue(importer, v);
+        }
+
+        /// <summary>
+        /// The flags; false until the whole header has been read.
+        /// </summary>
+        [return: MarshalAs(UnmanagedType.U1)]
+        public bool GetThirdValue(out int value)
+        {
+            fixed (int* v = &value)
+                return Module.Importer2GetThirdValue(importer, v);
+        }
+
         [return: MarshalAs(UnmanagedType.U1)]
         public bool SupportsTcaLicensing()
         {

@@ -20,7 +20,6 @@ namespace Agilent.SignalStudio.ExportImport
             {
                 if (!Module.ValidateName((byte*)name))
                     throw new ArgumentException("The file name is empty or too long.", "fileName");
-                // Fixed byte size of the native object; it must match the native layout.
                 local0 = (streamingExporter2*)Module.@new((uint)552);
                 fixed (byte* k = key)
                     exporter = ((IntPtr)local0) != IntPtr.Zero ? Module.StreamingExporter2Construct(local0, name, k, key.Length) : null;

@@ -51,6 +51,33 @@ namespace Agilent.SignalStudio.ExportImport
             Module.Importer2Close((Importer2*)importer);
         }
 
+        public int Read(byte[] buffer, int length)
+        {
+            fixed (byte* b = buffer)
+                return Module.Importer2Read((Importer2*)importer, b, length);
+        }
+
+        [return: MarshalAs(UnmanagedType.U1)]
+        public bool GetFirstValue(out int value)
+        {
+            fixed (int* v = &value)
+                return Module.Importer2GetFirstValue((Importer2*)importer, v);
+        }
+
+        [return: MarshalAs(UnmanagedType.U1)]
+        public bool GetSecondValue(out int value)
+        {
+            fixed (int* v = &value)
+                return Module.Importer2GetSecondValue((Importer2*)importer, v);
+        }
+
+        [return: MarshalAs(UnmanagedType.U1)]
+        public bool GetThirdValue(out int value)
+        {
+            fixed (int* v = &value)
+                return Module.Importer2GetThirdValue((Importer2*)importer, v);
+        }
+
         [return: MarshalAs(UnmanagedType.U1)]
         public bool SupportsTcaLicensing()
         {
