@@ -13,22 +13,22 @@ namespace Agilent.SignalStudio.ExportImport
         public WPLExporter2(string fileName, byte[] key)
         {
             sbyte* name = Module.StringToCharStar(fileName);
-            Exporter2* local0 = null;
+            Exporter2* memory = null;
             bool flag = false;
             try
             {
                 if (!Module.ValidateName((byte*)name))
                     throw new ArgumentException("The file name is empty or too long.", "fileName");
-                local0 = (Exporter2*)Module.@new((uint)520);
+                memory = (Exporter2*)Module.@new(520);
                 fixed (byte* k = key)
-                    exporter = ((IntPtr)local0) != IntPtr.Zero ? Module.Exporter2Construct(local0, name, k, key.Length) : null;
+                    exporter = memory != null ? Module.Exporter2Construct(memory, name, k, key.Length) : null;
                 flag = true;
             }
             finally
             {
                 if (!flag)
-                    Module.delete((void*)local0);
-                Module.delete((void*)name);
+                    Module.delete(memory);
+                Module.delete(name);
             }
         }
 
@@ -54,7 +54,7 @@ namespace Agilent.SignalStudio.ExportImport
 
         protected void Finalize()
         {
-            Module.delete((void*)exporter);
+            Module.delete(exporter);
             exporter = null;
         }
     }

@@ -22,13 +22,13 @@ namespace Agilent.SignalStudio.ExportImport
 
             Importer2* importer_tmp;
             // Fixed byte size of the native object; it must match the native layout.
-            Importer2* local0 = (Importer2*)Module.@new((uint)4312);
+            Importer2* memory = (Importer2*)Module.@new(4312);
             bool flag = false;
             try
             {
-                if (((IntPtr)local0) != IntPtr.Zero)
+                if (memory != null)
                 {
-                    importer_tmp = Module.Importer2Construct(local0);
+                    importer_tmp = Module.Importer2Construct(memory);
                     flag = true;
                 }
                 else
@@ -42,7 +42,7 @@ namespace Agilent.SignalStudio.ExportImport
                 // Reached unset only when the constructor threw, so the raw allocation is released
                 // to avoid a leak.
                 if (!flag)
-                    Module.delete((void*)local0);
+                    Module.delete(memory);
             }
             importer = importer_tmp;
         }
@@ -115,7 +115,7 @@ namespace Agilent.SignalStudio.ExportImport
 
         protected void Finalize()
         {
-            Module.delete((void*)importer);
+            Module.delete(importer);
             importer = null;
         }
     }

@@ -14,22 +14,22 @@ namespace Agilent.SignalStudio.ExportImport
         public WPLStreamingExporter2(string fileName, byte[] key)
         {
             sbyte* name = Module.StringToCharStar(fileName);
-            streamingExporter2* local0 = null;
+            streamingExporter2* memory = null;
             bool flag = false;
             try
             {
                 if (!Module.ValidateName((byte*)name))
                     throw new ArgumentException("The file name is empty or too long.", "fileName");
-                local0 = (streamingExporter2*)Module.@new((uint)552);
+                memory = (streamingExporter2*)Module.@new(552);
                 fixed (byte* k = key)
-                    exporter = ((IntPtr)local0) != IntPtr.Zero ? Module.StreamingExporter2Construct(local0, name, k, key.Length) : null;
+                    exporter = memory != null ? Module.StreamingExporter2Construct(memory, name, k, key.Length) : null;
                 flag = true;
             }
             finally
             {
                 if (!flag)
-                    Module.delete((void*)local0);
-                Module.delete((void*)name);
+                    Module.delete(memory);
+                Module.delete(name);
             }
         }
 
@@ -89,7 +89,7 @@ namespace Agilent.SignalStudio.ExportImport
 
         protected void Finalize()
         {
-            Module.delete((void*)exporter);
+            Module.delete(exporter);
             exporter = null;
         }
     }

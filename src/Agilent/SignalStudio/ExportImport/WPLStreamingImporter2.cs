@@ -21,13 +21,13 @@ namespace Agilent.SignalStudio.ExportImport
 
             streamingImporter2* importer_tmp;
             // Fixed byte size of the native streaming object; it must match the native layout.
-            streamingImporter2* local0 = (streamingImporter2*)Module.@new((uint)4320);
+            streamingImporter2* memory = (streamingImporter2*)Module.@new(4320);
             bool flag = false;
             try
             {
-                if (((IntPtr)local0) != IntPtr.Zero)
+                if (memory != null)
                 {
-                    importer_tmp = Module.StreamingImporter2Construct(local0);
+                    importer_tmp = Module.StreamingImporter2Construct(memory);
                     flag = true;
                 }
                 else
@@ -39,7 +39,7 @@ namespace Agilent.SignalStudio.ExportImport
             {
                 // Frees the raw allocation when the native constructor threw.
                 if (!flag)
-                    Module.delete((void*)local0);
+                    Module.delete(memory);
             }
             importer = importer_tmp;
         }
@@ -102,7 +102,7 @@ namespace Agilent.SignalStudio.ExportImport
 
         protected void Finalize()
         {
-            Module.delete((void*)importer);
+            Module.delete(importer);
             importer = null;
         }
     }
