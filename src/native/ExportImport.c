@@ -83,7 +83,7 @@ static void putInt(unsigned char* p, int value)
         p[i] = (unsigned char)(value >> (8 * i));
 }
 
-/* Opens the exporter's file and writes the header; NULL when that fails or the job is refused. */
+/* Opens the exporter's file and writes the header; NULL when that fails or the call is refused. */
 static FILE* openFile(const Exporter2* e, int length, int hasMarkers, int flags)
 {
     unsigned char header[16] = "WPL2";
